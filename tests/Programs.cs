@@ -12,6 +12,8 @@ namespace RengaIntegration.Tests
     // Запуск собранных программ под mono, как их запускает пользователь
     internal static class Programs
     {
+        public const string HANDLER = "RengaProtocolHandler.exe";
+        public static readonly string HandlerCommand = $"\"{PathOf(HANDLER)}\" \"%1\"";
         public const string SchemeKey = @"Software\Classes\rengauri";
 
         public static string PathOf(string exe) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
