@@ -15,6 +15,7 @@ namespace RengaIntegration.Tests
         public const string HANDLER = "RengaProtocolHandler.exe";
         public static readonly string HandlerCommand = $"\"{PathOf(HANDLER)}\" \"%1\"";
         public const string SchemeKey = @"Software\Classes\rengauri";
+        public const string CommandKey = SchemeKey + @"\shell\open\command";
 
         public static string PathOf(string exe) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
 
@@ -32,8 +33,6 @@ namespace RengaIntegration.Tests
                 return (process.ExitCode, output);
             }
         }
-
-        public const string CommandKey = SchemeKey + @"\shell\open\command";
 
         public static string ReadValue(string keyPath, string name = "")
         {
