@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 
 using Renga;
 
@@ -14,12 +15,12 @@ namespace RengaComAdapter
         private const int SW_RESTORE = 9;
 
         [DllImport("ole32.dll")]
-        private static extern void GetRunningObjectTable(int reserved, out System.Runtime.InteropServices.ComTypes.IRunningObjectTable prot);
+        private static extern void GetRunningObjectTable(int reserved, out IRunningObjectTable prot);
         [DllImport("ole32.dll")]
-        private static extern int CreateBindCtx(uint reserved, out System.Runtime.InteropServices.ComTypes.IBindCtx ppbc);
+        private static extern int CreateBindCtx(uint reserved, out IBindCtx ppbc);
 
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool ShowWindowAsync(System.Runtime.InteropServices.HandleRef hWnd, int nCmdShow);
+        [DllImport("user32.dll")]
+        private static extern bool ShowWindowAsync(HandleRef hWnd, int nCmdShow);
         [DllImport("User32.dll")]
         private static extern bool SetForegroundWindow(System.IntPtr hWnd);
         [DllImport("User32.dll")]
@@ -63,12 +64,12 @@ namespace RengaComAdapter
         {
             var result = new List<Application>();
 
-            System.Runtime.InteropServices.ComTypes.IRunningObjectTable runningObjectTable;
+            IRunningObjectTable runningObjectTable;
             GetRunningObjectTable(0, out runningObjectTable);
             if (runningObjectTable == null)
                 return result;
 
-            System.Runtime.InteropServices.ComTypes.IEnumMoniker enumMoniker;
+            IEnumMoniker enumMoniker;
             runningObjectTable.EnumRunning(out enumMoniker);
             if (enumMoniker == null)
                 return result;
@@ -76,10 +77,10 @@ namespace RengaComAdapter
             enumMoniker.Reset();
 
             var fetchedCount = new System.IntPtr();
-            var monikers = new System.Runtime.InteropServices.ComTypes.IMoniker[1];
+            var monikers = new IMoniker[1];
             while (enumMoniker.Next(1, monikers, fetchedCount) == 0)
             {
-                System.Runtime.InteropServices.ComTypes.IBindCtx bindingContext;
+                IBindCtx bindingContext;
                 CreateBindCtx(0, out bindingContext);
                 if (bindingContext == null)
                     continue;
@@ -96,8 +97,7 @@ namespace RengaComAdapter
 
                 try
                 {
-                    var rengaApp = (Application)app;
-                    result.Add(rengaApp);
+                    result.Add((Application)app);
                 }
                 catch
                 {
@@ -111,7 +111,7 @@ namespace RengaComAdapter
         private static void BringRengaWindowToFront(Application app)
         {
             var windowHandle = new System.IntPtr(app.GetMainWindowHandle());
-            ShowWindowAsync(new System.Runtime.InteropServices.HandleRef(null, windowHandle), IsIconic(windowHandle) ? SW_RESTORE : SW_SHOW);
+            ShowWindowAsync(new HandleRef(null, windowHandle), IsIconic(windowHandle) ? SW_RESTORE : SW_SHOW);
             SetForegroundWindow(windowHandle);
         }
     }
