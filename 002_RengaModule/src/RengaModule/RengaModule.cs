@@ -110,17 +110,17 @@ namespace RengaModule
 
         private bool CanProvideCommands(IReadOnlyDictionary<string, object> attributes)
         {
-            if (attributes.TryGetValue(MODEL_PART_IFC_APPLICATION_ID_ATTR_NAME, out var val))
+            if (attributes.TryGetValue(MODEL_PART_IFC_APPLICATION_ID_ATTR_NAME, out var applicationId))
             {
-                if (val.ToString().ToUpper().Contains(RENGA_APP_IFC_NAME))
+                if (applicationId.ToString().ToUpper().Contains(RENGA_APP_IFC_NAME))
                 {
                     return true;
                 }
             }
 
-            if (attributes.TryGetValue(MODEL_PART_FILE_NAME_ATTR_NAME, out var val1))
+            if (attributes.TryGetValue(MODEL_PART_FILE_NAME_ATTR_NAME, out var fileName))
             {
-                if (val1.ToString().ToUpper().Contains(RENGA_APP_IFC_NAME))
+                if (fileName.ToString().ToUpper().Contains(RENGA_APP_IFC_NAME))
                 {
                     return true;
                 }
