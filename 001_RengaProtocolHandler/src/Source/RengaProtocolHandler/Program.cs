@@ -84,7 +84,6 @@ namespace RengaProtocolHandler
                     .SetValue("", $"\"{currentApp}\" \"%1\"");
                 }
             }
-            return;
         }
 
         /// <summary>
@@ -112,11 +111,11 @@ namespace RengaProtocolHandler
         {
             using (var regkey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
             {
-                using (var parent = regkey.OpenSubKey($@"SOFTWARE\classes\{protocol}\shell\open\command", false))
+                using (var command = regkey.OpenSubKey($@"SOFTWARE\classes\{protocol}\shell\open\command", false))
                 {
-                    if (parent is null)
+                    if (command is null)
                         return false;
-                    var value = parent.GetValue("") as string;
+                    var value = command.GetValue("") as string;
                     string currentApp = System.Reflection.Assembly.GetExecutingAssembly().Location;
                     return value == $"\"{currentApp}\" \"%1\"";
                 }
@@ -129,8 +128,8 @@ namespace RengaProtocolHandler
         /// <param name="url">Входящий URL</param>
         private static string HandleProtocol(string url)
         {
-            var matches = System.Text.RegularExpressions.Regex.Split(url, "/");
-            return matches.Length >= 3 ? matches[2] : string.Empty;
+            var parts = System.Text.RegularExpressions.Regex.Split(url, "/");
+            return parts.Length >= 3 ? parts[2] : string.Empty;
         }
 
         /// <summary>
