@@ -77,9 +77,8 @@ namespace RengaModule
 
         private static string GetServerUrl(Uri connectionString)
         {
-            var uri = connectionString;
-            var urlScheme = (uri.Scheme == Uri.UriSchemeHttps) ? Uri.UriSchemeHttps : Uri.UriSchemeHttp;
-            var serverUri = new UriBuilder { Host = uri.Host, Scheme = urlScheme, Port = uri.Port };
+            var urlScheme = (connectionString.Scheme == Uri.UriSchemeHttps) ? Uri.UriSchemeHttps : Uri.UriSchemeHttp;
+            var serverUri = new UriBuilder { Host = connectionString.Host, Scheme = urlScheme, Port = connectionString.Port };
             var serverUrl = serverUri.Uri.AbsoluteUri;
             serverUrl = serverUrl.TrimEnd('/');
             return serverUrl;
